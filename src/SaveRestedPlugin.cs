@@ -37,14 +37,14 @@ namespace DALLAVEL.Valheim.SaveRested
             Config.SaveOnConfigSet = true;
             Enabled = Config.Bind("Rested", "Enabled", true, new ConfigDescription("Is the mod enabled?"));
 
-            _harmony.PatchAll(typeof(Patch_Player));
+            _harmony.CreateClassProcessor(typeof(Patch_Player)).Patch();
         }
 
         private void OnDestroy()
         {
             // Removes every patch owned by this Harmony id, so a reloaded plugin does not stack
             // duplicate patches.
-            _harmony?.UnpatchSelf();
+            _harmony?.UnpatchAll(_harmony.Id);
             _harmony = null;
         }
     }
