@@ -8,9 +8,11 @@ namespace BepInEx
     using BepInEx.Configuration;
 
     [AttributeUsage(AttributeTargets.Class)]
-    public class BepInPlugin(string guid, string name, string version) : Attribute
+    public class BepInPlugin : Attribute
     {
-        public readonly string GUID = guid;
+        public readonly string GUID;
+
+        public BepInPlugin(string guid, string name, string version) => GUID = guid;
     }
 
     public abstract class BaseUnityPlugin : UnityEngine.MonoBehaviour
@@ -30,7 +32,10 @@ namespace BepInEx.Configuration
     using System.IO;
     using System.Linq;
 
-    public class ConfigDescription(string description) { }
+    public class ConfigDescription
+    {
+        public ConfigDescription(string description) { }
+    }
 
     public class ConfigFile
     {
@@ -51,7 +56,6 @@ namespace BepInEx.Configuration
             }
         }
 
-        // Takes the key's value from the file when it is there, else the default.
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription) =>
             new ConfigEntry<T>(saved =>
             {
