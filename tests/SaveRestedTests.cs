@@ -24,7 +24,7 @@ public class SaveRestedTests : IDisposable
     // Unity calls the private OnDestroy on unload.
     public void Dispose() => typeof(SaveRestedPlugin).GetMethod("OnDestroy", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(plugin, null);
 
-    static Package Save(Player player)
+    static Package SaveWhileRested(Player player)
     {
         var rested = new SE_Rested { m_name = "Rested", m_ttl = 480f };
         Traverse.Create(rested).Field("m_time").SetValue(120.5f);
@@ -48,8 +48,8 @@ public class SaveRestedTests : IDisposable
     public void SaveRecordsTheLocalPlayersRestedTimesOnly()
     {
         Player.m_localPlayer = new Player();
-        Assert.Equal("480,120.5", Save(Player.m_localPlayer).m_customData[Key]);
-        Assert.Empty(Save(new Player()).m_customData);
+        Assert.Equal("480,120.5", SaveWhileRested(Player.m_localPlayer).m_customData[Key]);
+        Assert.Empty(SaveWhileRested(new Player()).m_customData);
     }
 
     [Fact]
@@ -69,7 +69,7 @@ public class SaveRestedTests : IDisposable
     {
         SaveRestedPlugin.Enabled.Value = false;
         Assert.Contains("Enabled = False", File.ReadAllText("BepInEx/config/SaveRested.ModAuthor.cfg"));
-        Assert.Empty(Save(Player.m_localPlayer = new Player()).m_customData);
+        Assert.Empty(SaveWhileRested(Player.m_localPlayer = new Player()).m_customData);
         Assert.Null(Load("480,120.5").GetSEMan().GetStatusEffect(Rested));
     }
 
@@ -77,7 +77,7 @@ public class SaveRestedTests : IDisposable
     public void OnDestroyRemovesThePatches()
     {
         Dispose();
-        Assert.Empty(Save(Player.m_localPlayer = new Player()).m_customData);
+        Assert.Empty(SaveWhileRested(Player.m_localPlayer = new Player()).m_customData);
     }
 
     [Fact]
